@@ -1,0 +1,622 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Input;
+
+namespace LinkPop
+{
+    public class TwoPlayer : PuzzleLink
+    {
+        Texture2D guide;
+        Texture2D triangle;
+        public List<int> punishments2 = new List<int>();
+
+        int xPos2 = 780;
+        int yPos2 = 120;
+        Color? currentConnectorColour2;
+        GamePadRumble rumble;
+        public PuzzleBlock[,] grid2;
+        int playerPosition2;
+        public bool waitingToDrop;
+        float xDeadZone = 0.5f;
+        float yDeadZone = 0.5f;
+
+        int scoreTotal;
+
+        int scoreToAdd;
+
+        float blocksTimer;
+        int punishToTheForceOf;
+        float rumbleTimer;
+        int noDrops;
+
+        public TwoPlayer(Game game)
+            : base(game)
+        {
+            rumble = new GamePadRumble(general.player2);
+
+            ContentManager content = new ContentManager(game.Services);
+            GraphicsDevice gd = game.GraphicsDevice;
+
+            content.RootDirectory = "Content";
+
+            guide = content.Load<Texture2D>("guide");
+            triangle = content.Load<Texture2D>("puzzleBlockPlayer");
+            playArea = content.Load<Texture2D>("playArea2Player");
+
+            generator = new Random();
+
+            xPos = 120;
+            level = 2;
+
+        }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+        }
+
+        float mButtonElapsed;
+        float mButtonHeldElapsed;
+
+        Keys lastKeyPressed;
+        Buttons lastButtonPressed;
+
+        internal override void updateKeyboard(GameTime elapsed)
+        {
+            base.updateKeyboard(elapsed, Game1.Mode.Two_Player);
+        }
+
+
+        public override Game1.Mode Update(GameTime gameTime)
+        {
+            isLevelStartQuote = false;
+            int extraPunishment = getPunishment - 1;
+
+            if (extraPunishment > 0)
+            {
+                int threes = extraPunishment / 3;
+                int twos = extraPunishment % 2;
+                int ones = extraPunishment % 3;
+
+                for (int i = 0; i < threes; i++)
+                {
+                    punishments2.Add(3);
+                }
+
+                for (int i = 0; i < twos; i++)
+                {
+                    punishments2.Add(2);
+                }
+
+                for (int i = 0; i < ones; i++)
+                {
+                    punishments2.Add(1);
+                }
+            }
+
+            float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            rumble.Update(ref elapsed);
+
+            bool linesDropped = false;
+            waitingToDrop = false;
+
+            for (int i = 0; i < 9; i++)
+            {
+                for (int j = 0; j < 10; j++)
+                {
+                    if (grid2[i, j] != null)
+                    {
+                        grid2[i, j].Update(gameTime);
+                        if (grid2[i, j].state == PuzzleBlock.blockState.removing)
+                        {
+                            waitingToDrop = true;
+                        }
+                        if (grid2[i, j].state == PuzzleBlock.blockState.removed)
+                        {
+                            linesDropped = true;
+                            grid2[i, j] = null;
+                        }
+                    }
+                }
+            }
+
+            if (linesDropped)
+            {
+                currentConnectorColour2 = DropDownBlocks(grid2, currentConnectorColour2);
+                noDrops++;
+            }
+            else if (!waitingToDrop)
+            {
+                punishToTheForceOf = multiplierPlayerTwo;
+                multiplierPlayerTwo = 1;
+                scoreTotalPlayerTwo += scoreToPlayerTwo;
+                scoreToPlayerTwo = 0;
+                noDrops = 0;
+            }
+
+            if (linesDropped && !waitingToDrop && noDrops >= 4)
+            {
+                dealPunishment2();
+            }
+
+
+            Game1.Mode result = base.Update(gameTime, punishToTheForceOf, true);
+
+            punishToTheForceOf = 0;
+
+            modeSpecificUpdate();
+
+            if (blocksTimer >= blockAddAt && !isLevelComplete && !isGameOver && !waitingToDrop && !isLevelStartQuote)
+            {
+                addnewLines();
+                blocksTimer = 0;
+            }
+
+            blocksTimer += (float)gameTime.ElapsedGameTime.TotalSeconds;
+
+            updateKeyboard2(gameTime);
+
+            if (result == Game1.Mode.Stage_Attack)
+                return Game1.Mode.Two_Player;
+            else
+                return result;
+        }
+
+
+        internal override void Draw(SpriteBatch sBatch, GameTime gameTime, float aspectRatio)
+        {
+            base.Draw(sBatch, gameTime, aspectRatio, true);
+
+            sBatch.Draw(guide, new Rectangle((xPos2 - 6) + (45 * playerPosition2), yPos2, guide.Width,guide.Height), Color.White);
+
+            bool shakeUp = false;
+            bool shakeDown = false;
+
+            for (int i = 0; i < 9; i++)
+            {
+                bool top = false;
+                bool bottom = false;
+                if (grid2[i, 8] != null&&grid2[i,8].isConnector==false)
+                {
+                    top = true;
+                    shakeUp = true;
+                    if (grid2[i, 9] != null && grid2[i, 9].isConnector==false)
+                    {
+                        bottom = true;
+                        shakeDown = true;
+                    }
+                }
+                for (int j = 0; j < 11; j++)
+                {
+                    if (grid2[i, j] != null)
+                    {
+                        int sourceRect = 14;
+                        if (grid2[i, j].isConnector)
+                        {
+                            bool up = false;
+                            bool down = false;
+                            bool right = false;
+                            bool left = false;
+
+                            if (i - 1 >= 0)
+                            {
+                                if (grid2[i - 1, j] != null)
+                                {
+                                    if (grid2[i - 1, j].colour == currentConnectorColour2 || grid2[i - 1, j].isConnector)
+                                        right = true;
+                                }
+                            }
+                            if (i + 1 < 9)
+                            {
+                                if (grid2[i + 1, j] != null)
+                                {
+                                    if (grid2[i + 1, j].colour == currentConnectorColour2 || grid2[i + 1, j].isConnector)
+                                        left = true;
+                                }
+                            }
+                            if (j - 1 >= 0)
+                            {
+                                if (grid2[i, j - 1] != null)
+                                {
+                                    if (grid2[i, j - 1].colour == currentConnectorColour2 || grid2[i, j - 1].isConnector)
+                                        up = true;
+                                }
+                            }
+                            if (j + 1 < 11)
+                            {
+                                if (grid2[i, j + 1] != null)
+                                {
+                                    if (grid2[i, j + 1].colour == currentConnectorColour2 || grid2[i, j + 1].isConnector)
+                                        down = true;
+                                }
+                            }
+
+
+                            if (up && down != false && right != false && left != false)
+                            {
+                                sourceRect = 9;
+                            }
+                            else if (up && left != false && down != false)
+                            {
+                                sourceRect = 6;
+                            }
+                            else if (down && right != false && up != false)
+                            {
+                                sourceRect = 7;
+                            }
+                            else if (right && left != false && up != false)
+                            {
+                                sourceRect = 8;
+                            }
+                            else if (right && left != false && down != false)
+                            {
+                                sourceRect = 15;
+                            }
+                            else if (up && left != false)
+                            {
+                                sourceRect = 0;
+                            }
+                            else if (left && down != false)
+                            {
+                                sourceRect = 1;
+                            }
+                            else if (down && right != false)
+                            {
+                                sourceRect = 2;
+                            }
+                            else if (right && up != false)
+                            {
+                                sourceRect = 3;
+                            }
+                            else if (right && left != false)
+                            {
+                                sourceRect = 4;
+                            }
+                            else if (up && down != false)
+                            {
+                                sourceRect = 5;
+                            }
+                            else if (up)
+                            {
+                                sourceRect = 10;
+                            }
+                            else if (left)
+                            {
+                                sourceRect = 11;
+                            }
+                            else if (down)
+                            {
+                                sourceRect = 12;
+                            }
+                            else if (right)
+                            {
+                                sourceRect = 13;
+                            }
+                        }
+
+                        Vector2 shakeAmount = new Vector2();
+
+                        if (top)
+                        {
+                            shakeAmount = new Vector2(generator.Next(4) - 2, generator.Next(4) - 2);
+                        }
+
+                        if (bottom)
+                        {
+                            shakeAmount = new Vector2(generator.Next(10) - 5, generator.Next(10) - 5);
+                        }
+
+                        grid2[i, j].Draw(sBatch, new Rectangle((xPos2 + i * 45) + (int)shakeAmount.X, (yPos2 + j * 45) + (int)shakeAmount.Y, 0, 0), sourceRect);
+                    }
+                }
+            }
+
+            if (shakeDown && !isLevelComplete && !isGameOver)
+            {
+                if ((rumbleTimer == 0) || (rumbleTimer >= 0.35 && rumbleTimer <= 0.6))
+                {
+                    rumble.ShakePad(0.3f, 1f, 1f);
+                }
+            }
+            else if (shakeUp && !isLevelComplete && !isGameOver)
+            {
+                if ((rumbleTimer == 0) || (rumbleTimer >= 0.35 && rumbleTimer <= 0.6))
+                {
+                    rumble.ShakePad(0.3f, 0.5f, 0.5f);
+                }
+            }
+            else if(shakeDown==false&&shakeUp==false)
+            {
+                rumbleTimer = 0;
+            }
+
+            if (shakeUp || shakeDown)
+            {
+                rumbleTimer += (float)gameTime.ElapsedGameTime.TotalSeconds;
+            }
+
+            if (shakeDown && rumbleTimer >= 1.2)
+            {
+                rumbleTimer = 0;
+            }
+            else if (rumbleTimer >= 1.7)
+            {
+                rumbleTimer = 0;
+            }
+
+            sBatch.Draw(triangle, new Rectangle((xPos2 - 25) + (45 * playerPosition2), (yPos2 - 15) + 11 * 45, triangle.Width, triangle.Height), Color.Yellow);
+        }
+
+        internal override void NewGame()
+        {
+            punishments2 = new List<int>();
+            base.NewGame();
+
+            grid2 = new PuzzleBlock[9, 11];
+
+            for (int i = 0; i < 4; i++)
+            {
+                addnewLine2();
+            }
+        }
+
+        internal void addnewLine2()
+        {
+            bool gameover = addnewLine(-1, grid2);
+            if (gameover)
+            {
+                causedGameOver = 2;
+                isGameOver = true;
+                gameOverTime = DateTime.Now;
+                punishments = new List<int>();
+                punishments2 = new List<int>();
+            }
+        }
+
+        void addNewLinesToEnemy(int times)
+        {
+            for (int i = 0; i < times; i++)
+            {
+                addnewLine(-1);
+            }
+        }
+
+
+        internal override void addnewLines()
+        {
+            addnewLine(-1);
+            addnewLine2();
+        }
+
+        internal virtual void updateKeyboard2(GameTime elapsed)
+        {
+            KeyboardState keyState = Keyboard.GetState();
+            GamePadState gamePadState = GamePad.GetState(general.player2);
+            if (isGameOver)
+            {
+                return;
+            }
+
+            if (gamePadState.IsConnected == false)
+            {
+                pause.show = true;
+                pause.lastKeyPressed = Keys.Escape;
+                pause.lastButtonPressed = Buttons.Start;
+                pause.mButtonElapsed = 0;
+                this.lastKeyPressed = Keys.Escape;
+                this.lastButtonPressed = Buttons.Start;
+            }
+
+            mButtonElapsed += (float)elapsed.ElapsedGameTime.TotalSeconds;
+
+            if ((keyState.IsKeyUp(lastKeyPressed) && gamePadState.IsButtonUp(lastButtonPressed)) || mButtonHeldElapsed > 0.7f)
+            {
+                lastKeyPressed = Keys.None;
+                lastButtonPressed = Buttons.BigButton;
+            }
+
+            if (keyState.IsKeyDown(lastKeyPressed) || gamePadState.IsButtonDown(lastButtonPressed))
+            {
+                mButtonHeldElapsed += (float)elapsed.ElapsedGameTime.TotalSeconds;
+            }
+            else
+            {
+                mButtonHeldElapsed = 0;
+            }
+
+
+            if (mButtonElapsed > 0.1)
+            {
+                mButtonElapsed = 0;
+                if (keyState.IsKeyDown(Keys.F1) || gamePadState.IsButtonDown(Buttons.Start))
+                {
+                    pause.show = true;
+                    pause.lastKeyPressed = Keys.Escape;
+                    pause.lastButtonPressed = Buttons.Start;
+                    pause.mButtonElapsed = 0;
+                    this.lastKeyPressed = Keys.Escape;
+                    this.lastButtonPressed = Buttons.Start;
+                }
+
+
+                if (keyState.IsKeyDown(Keys.Up) || gamePadState.IsButtonDown(Buttons.DPadUp) || gamePadState.ThumbSticks.Left.Y <= -yDeadZone)
+                {
+                    if (lastKeyPressed != Keys.Up && lastButtonPressed != Buttons.DPadUp && lastButtonPressed != Buttons.LeftThumbstickUp && !gamePadState.IsButtonDown(Buttons.A))
+                    {
+                        lastKeyPressed = Keys.Up;
+                        if (gamePadState.IsButtonDown(Buttons.DPadUp))
+                            lastButtonPressed = Buttons.DPadUp;
+                        if (gamePadState.ThumbSticks.Left.Y <= -yDeadZone)
+                            lastButtonPressed = Buttons.LeftThumbstickUp;
+                    }
+                }
+                if (keyState.IsKeyDown(Keys.Down) || gamePadState.IsButtonDown(Buttons.DPadDown) || gamePadState.ThumbSticks.Left.Y >= yDeadZone)
+                {
+                    if (lastKeyPressed != Keys.Down && lastButtonPressed != Buttons.DPadDown && lastButtonPressed != Buttons.LeftThumbstickDown && !gamePadState.IsButtonDown(Buttons.A))
+                    {
+                        lastKeyPressed = Keys.Down;
+                        if (gamePadState.IsButtonDown(Buttons.DPadDown))
+                            lastButtonPressed = Buttons.DPadDown;
+                        if (gamePadState.ThumbSticks.Left.Y >= yDeadZone)
+                            lastButtonPressed = Buttons.LeftThumbstickDown;
+                    }
+                }
+                if (keyState.IsKeyDown(Keys.P) || gamePadState.IsButtonDown(Buttons.DPadRight) || gamePadState.ThumbSticks.Left.X >= xDeadZone || gamePadState.IsButtonDown(Buttons.RightShoulder))
+                {
+                    if (lastKeyPressed != Keys.P && lastButtonPressed != Buttons.DPadRight && lastButtonPressed != Buttons.LeftThumbstickRight && lastButtonPressed != Buttons.RightShoulder && !gamePadState.IsButtonDown(Buttons.A))
+                    {
+                        if (playerPosition2 < 8)
+                            playerPosition2+=1;
+                        lastKeyPressed = Keys.P;
+                        if (gamePadState.IsButtonDown(Buttons.DPadRight))
+                            lastButtonPressed = Buttons.DPadRight;
+                        if (gamePadState.ThumbSticks.Left.X >= xDeadZone)
+                            lastButtonPressed = Buttons.LeftThumbstickRight;
+                        if(gamePadState.IsButtonDown(Buttons.RightShoulder))
+                            lastButtonPressed = Buttons.RightShoulder;
+                    }
+                }
+                if (keyState.IsKeyDown(Keys.O) || gamePadState.IsButtonDown(Buttons.DPadLeft) || gamePadState.ThumbSticks.Left.X <= -xDeadZone || gamePadState.IsButtonDown(Buttons.LeftShoulder))
+                {
+                    if (lastKeyPressed != Keys.O && lastButtonPressed != Buttons.DPadLeft && lastButtonPressed != Buttons.LeftThumbstickLeft && lastButtonPressed != Buttons.LeftShoulder && !gamePadState.IsButtonDown(Buttons.A))
+                    {
+                        if (playerPosition2 > 0)
+                            playerPosition2-=1;
+                        lastKeyPressed = Keys.O;
+                        if (gamePadState.IsButtonDown(Buttons.DPadLeft))
+                            lastButtonPressed = Buttons.DPadLeft;
+                        if (gamePadState.ThumbSticks.Left.X <= -xDeadZone)
+                            lastButtonPressed = Buttons.LeftThumbstickLeft;
+                        if (gamePadState.IsButtonDown(Buttons.LeftShoulder))
+                            lastButtonPressed = Buttons.LeftShoulder;
+                    }
+                }
+                if (keyState.IsKeyDown(Keys.A) || gamePadState.IsButtonDown(Buttons.A))
+                {
+                    if (lastKeyPressed != Keys.A && lastButtonPressed != Buttons.A)
+                    {
+                        if (!isLevelComplete)
+                        {
+                            if (!waitingToDrop)
+                            {
+                                currentConnectorColour2 = fireConnector(elapsed, grid2, playerPosition2, currentConnectorColour2);
+                            }
+                        }
+                        else
+                        {
+                            if (isLevelFullyComplete)
+                            {
+                                NextLevel();
+                            }
+                        }
+                        lastKeyPressed = Keys.A;
+                        lastButtonPressed = Buttons.A;
+                    }
+                }
+                if (keyState.IsKeyDown(Keys.S) || gamePadState.IsButtonDown(Buttons.B))
+                {
+                    if (lastKeyPressed != Keys.S && lastButtonPressed != Buttons.B)
+                    {
+                        if (!isLevelComplete && !waitingToDrop)
+                        {
+                            currentConnectorColour2 = removeAllConnectors(grid2, currentConnectorColour2);
+                        }
+                        lastKeyPressed = Keys.S;
+                        lastButtonPressed = Buttons.B;
+                    }
+                }
+                if (keyState.IsKeyDown(Keys.D) || gamePadState.IsButtonDown(Buttons.X))
+                {
+                    if (lastKeyPressed != Keys.D && lastButtonPressed != Buttons.X)
+                    {
+                        if (!isLevelComplete&&!waitingToDrop)
+                        {
+                           addnewLine(-1,grid2);
+                        }
+                        lastKeyPressed = Keys.D;
+                        lastButtonPressed = Buttons.X;
+                    }
+                }
+            }
+        }
+
+         internal override void Draw2(SpriteBatch sBatch, GameTime gameTime, float aspectRatio)
+        {
+             base.Draw2(sBatch, gameTime, aspectRatio,true);   
+        }
+
+         private Random generator; 
+
+         internal override void loadStageMedia()
+         {
+             generator.Next(1, 7);
+             sound.stopCue(0);
+             sound.newCue(0,"LinkPop"+ generator.Next(1, 7));
+
+             background = globalLoader.Load<Texture2D>("puzzleLinkBG" + generator.Next(1, 7));
+             bgChar = globalLoader.Load<Texture2D>("bgChar" + generator.Next(1, 7));
+         }
+
+         internal override void SetUpPositions()
+         {
+         }
+
+
+         public override void dealPunishment2()
+         {
+             if (punishments2.Count > 0)
+             {
+                 int dealtPunishment = punishments2[0];
+                 punishments2.RemoveAt(0);
+
+                 if (dealtPunishment == 3)
+                 {
+                     for (int i = 0; i < 9; i++)
+                     {
+                         for (int j = 0; j < 10; j++)
+                         {
+                             if (grid2[i,j] == null)
+                             {
+                                 addNewBlock(i, j, grid2, 0);
+                                 break;
+                             }
+                         } 
+                     }
+                 }
+                 else if (dealtPunishment == 2)
+                 {
+                     int colStart = generator.Next(0, 5);
+                     for (int i = colStart; i < colStart+4; i++)
+                     {
+                         for (int j = 0; j < 10; j++)
+                         {
+                             if (grid2[i,j] == null)
+                             {
+                                 addNewBlock(i, j, grid2, 0);
+                                 break;
+                             }
+                         } 
+                     }
+                 }
+                 else if (dealtPunishment == 1)
+                 {
+                     int colStart = generator.Next(0, 7);
+                     for (int i = colStart; i < colStart+2; i++)
+                     {
+                         for (int j = 0; j < 10; j++)
+                         {
+                             if (grid2[i,j] == null)
+                             {
+                                 addNewBlock(i, j, grid2, 0);
+                                 break;
+                             }
+                         } 
+                     }
+                 }
+             }
+         }
+    }
+}
