@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 
 namespace LinkPop
@@ -366,6 +365,11 @@ namespace LinkPop
                         currentMode = Mode.Endless;
 
                     soundPlayer.stopCue(0);                    
+                }
+                else if (newMode == Mode.Vs_CPU)
+                {
+                    currentMode = Mode.Vs_CPU;
+                    soundPlayer.stopCue(0);
                 }
                 else if (newMode == Mode.Instructions)
                 {

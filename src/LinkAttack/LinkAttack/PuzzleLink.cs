@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using AvatarAnimationBlendingSample;
-using AvatarAnimationBlendingSample.DataModel;
 
 namespace LinkPop
 {

@@ -77,6 +77,7 @@ namespace LinkPop
             menuItems.Add(Game1.Mode.Dice_Attack);
             menuItems.Add(Game1.Mode.Endless);
             menuItems.Add(Game1.Mode.Two_Player);
+            menuItems.Add(Game1.Mode.Vs_CPU);
 
             menuItems2.Add(Game1.Mode.High_Score);
             menuItems2.Add(Game1.Mode.Instructions);

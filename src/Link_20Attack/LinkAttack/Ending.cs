@@ -82,7 +82,7 @@ namespace LinkPop {
 			//Copied so we can control alpha levels:
 			String header = "VICTORY";
 			sBatch.DrawString( fontStampLarge, header, new Vector2( 640 - fontStampLarge.MeasureString( header ).X/2 + 3, 103 ), new Color( ( byte )200, ( byte )200, ( byte )200, victoryAlpha ) );
-			sBatch.DrawString( fontStampLarge, header, new Vector2( 640 - fontStampLarge.MeasureString( header ).X/2, 100 ), new Color( 0, 70, 150, victoryAlpha ) ); //strokeColour
+			sBatch.DrawString( fontStampLarge, header, new Vector2( 640 - fontStampLarge.MeasureString( header ).X/2, 100 ), new Color( ( byte )0, ( byte )70, ( byte )150, victoryAlpha ) ); //strokeColour
 
 			//QUOTE:
 			String[] quoteLines = quote.Split( '\r' );

@@ -1,0 +1,14 @@
+namespace LinkPop
+{
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            using (Game1 game = new Game1())
+            {
+                VirtualControllers.Attach();
+                game.Run();
+            }
+        }
+    }
+}
