@@ -4,7 +4,9 @@ using System.IO;
 using System.Reflection;
 using LinkPop;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -13,7 +15,11 @@ namespace LinkAttack.Tests
     // The real Game1, stepped frame by frame at 60 frames a second, with the keyboard pressed by the test.
     public class TestGame : Game1
     {
-        static readonly List<Keys> keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        // the keys held down, as MonoGame's platform keeps them for the game it made last
+        static List<Keys> keys
+        {
+            get { return (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
+        }
         TimeSpan total;
         public readonly string DataFolder;
 
@@ -29,6 +35,14 @@ namespace LinkAttack.Tests
             keys.Clear();
             VirtualControllers.Attach();
             RunOneFrame();
+        }
+
+        // MonoGame shuts its sound system down with a game and would not start it again for the next one
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            FieldInfo state = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
+            state.SetValue(null, Enum.ToObject(state.FieldType, 0));
         }
 
         public void Frames(int count, bool draw = false)
@@ -53,12 +67,21 @@ namespace LinkAttack.Tests
         public void Press(params Keys[] presses)
         {
             foreach (Keys key in presses)
-            {
-                keys.Add(key);
-                Frames(15);
-                keys.Remove(key);
-                Frames(15);
-            }
+                Hold(key, 15);
+        }
+
+        // the screens read the keys every 0.1 s; a pause menu closes on an Escape still held after that
+        public void Pause()
+        {
+            Hold(Keys.Escape, 7);
+        }
+
+        public void Hold(Keys key, int frames)
+        {
+            keys.Add(key);
+            Frames(frames);
+            keys.Remove(key);
+            Frames(15);
         }
 
         public Mode CurrentMode
@@ -82,6 +105,44 @@ namespace LinkAttack.Tests
             throw new MissingFieldException(target.GetType().Name, name);
         }
 
+        // from the main menu into a mode of the first column, at a level of its level select, past the quote and READY
+        public T Play<T>(string field, int menuItem, int level = 2) where T : PuzzleLink
+        {
+            for (int i = 0; i < menuItem; i++)
+                Press(Keys.Down);
+            Press(Keys.Z);
+            for (int i = 1; i < level; i++)
+                Press(Keys.Down);
+            Press(Keys.Z);
+            if (CurrentMode == Mode.Instructions)
+                Press(Keys.Enter);
+            T puzzle = Field<T>(field);
+            if (puzzle.isLevelStartQuote)
+                Press(Keys.Z);
+            Seconds(2.5f);
+            puzzle.blockAddAt = 1000; // no line comes on the timer while the test lays out the grid
+            return puzzle;
+        }
+
+        // a grid laid out row by row from the top (the player fires up from below): B blue, R red, G green, W white, L a bomb, C concrete, . empty
+        public static void SetGrid(PuzzleLink puzzle, PuzzleBlock[,] grid, params string[] rows)
+        {
+            Array.Clear(grid);
+            for (int j = 0; j < rows.Length; j++)
+            {
+                for (int i = 0; i < rows[j].Length; i++)
+                {
+                    char c = rows[j][i];
+                    if (c == '.')
+                        continue;
+                    Color colour = c == 'R' ? Color.Red : c == 'G' ? Color.Green : c == 'W' ? Color.White : c == 'L' ? Color.LightGray : Color.Blue;
+                    grid[i, j] = new PuzzleBlock(puzzle.concreteTex, false, colour, Get<SpriteFont>(puzzle, "fontForBombTimer"), null, puzzle.concreteTex);
+                    grid[i, j].bomb = c == 'L';
+                    grid[i, j].isConcrete = c == 'C';
+                }
+            }
+        }
+
         // from the intro, through the Start screen and the loading, to the main menu
         public void StartToMainMenu()
         {
@@ -89,6 +150,7 @@ namespace LinkAttack.Tests
             Press(Keys.Enter);
             for (int i = 0; i < 60 && (CurrentMode != Mode.Main_Menu || Field<HighScores>("highScores").loadMoreScores); i++)
                 Frames(1);
+            Assert.Equal(Mode.Main_Menu, CurrentMode);
         }
     }
 
