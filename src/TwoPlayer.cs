@@ -15,10 +15,10 @@ namespace LinkPop
 
         int xPos2 = 780;
         int yPos2 = 120;
-        Color? currentConnectorColour2;
+        protected Color? currentConnectorColour2;
         GamePadRumble rumble;
         public PuzzleBlock[,] grid2;
-        int playerPosition2;
+        protected int playerPosition2;
         public bool waitingToDrop;
         float xDeadZone = 0.5f;
         float yDeadZone = 0.5f;

@@ -17,8 +17,6 @@ namespace LinkPop {
 		float mButtonHeldElapsed = 0;
 		Keys lastKeyPressed;
 		Buttons lastButtonPressed;
-		int playerPosition2;
-		Color? currentConnectorColour2;
 		List<Vector2> route = new List<Vector2>();
 		int searchDirection = 1;
 		Color? currentCol = null;
@@ -81,7 +79,7 @@ namespace LinkPop {
 				foreach ( Vector2 block in unreachableBlocks ) {
 
 					bool continueLoop = false;
-					if ( right == null ) {
+					if ( right == null && block.Y > 0 && grid2[( int )block.X, ( int )block.Y - 1] != null ) {
 						right = grid2[( int )block.X, ( int )block.Y - 1].colour;
 						if ( currentConnectorColour2 != null && right == currentConnectorColour2 ) { //skip if already connected
 							right = null;
