@@ -880,6 +880,7 @@ namespace LinkPop
             else if (currentMode == Mode.Vs_CPU)
             {
                 vsCpu.Draw(sBatch, gameTime, GraphicsDevice.Viewport.AspectRatio);
+                vsCpu.Draw2(sBatch, gameTime, GraphicsDevice.Viewport.AspectRatio);
             }
             sBatch.End();
             base.Draw(gameTime);
