@@ -33,6 +33,7 @@ namespace LinkAttack.Tests
             general.audioEnabled = general.displayBackground = true;
             Guide.SimulateTrialMode = true;
             keys.Clear();
+            System.Console.SetOut(Console);
             VirtualControllers.Attach();
             RunOneFrame();
         }
@@ -70,10 +71,17 @@ namespace LinkAttack.Tests
                 Hold(key, 15);
         }
 
-        // the screens read the keys every 0.1 s; a pause menu closes on an Escape still held after that
+        // the screens read the keys every 0.1 s: a tap is read once, and is gone before the next screen reads it
+        // (where a key still held would go on to act there, as an Escape held closes the pause menu it opened)
+        public void Tap(params Keys[] taps)
+        {
+            foreach (Keys key in taps)
+                Hold(key, 7);
+        }
+
         public void Pause()
         {
-            Hold(Keys.Escape, 7);
+            Tap(Keys.Escape);
         }
 
         public void Hold(Keys key, int frames)
@@ -83,6 +91,9 @@ namespace LinkAttack.Tests
             keys.Remove(key);
             Frames(15);
         }
+
+        // what the game printed (the Guide's message boxes print theirs)
+        public readonly StringWriter Console = new StringWriter();
 
         public Mode CurrentMode
         {
@@ -124,10 +135,13 @@ namespace LinkAttack.Tests
             return puzzle;
         }
 
-        // a grid laid out row by row from the top (the player fires up from below): B blue, R red, G green, W white, L a bomb, C concrete, . empty
+        // a grid laid out row by row from the top (the player fires up from below): B blue, R red, G green,
+        // W white, L a bomb, C concrete, 1 to 6 a die, . empty
         public static void SetGrid(PuzzleLink puzzle, PuzzleBlock[,] grid, params string[] rows)
         {
             Array.Clear(grid);
+            typeof(PuzzleLink).GetField("playerPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(puzzle, 0);
+            typeof(PuzzleLink).GetField("currentConnectorColour", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(puzzle, null);
             for (int j = 0; j < rows.Length; j++)
             {
                 for (int i = 0; i < rows[j].Length; i++)
@@ -135,12 +149,33 @@ namespace LinkAttack.Tests
                     char c = rows[j][i];
                     if (c == '.')
                         continue;
-                    Color colour = c == 'R' ? Color.Red : c == 'G' ? Color.Green : c == 'W' ? Color.White : c == 'L' ? Color.LightGray : Color.Blue;
-                    grid[i, j] = new PuzzleBlock(puzzle.concreteTex, false, colour, Get<SpriteFont>(puzzle, "fontForBombTimer"), null, puzzle.concreteTex);
+                    Color colour = c == 'R' ? Color.Red : c == 'G' ? Color.Green : c == 'W' ? Color.White : c == 'L' ? Color.LightGray : char.IsDigit(c) ? Color.Ivory : Color.Blue;
+                    grid[i, j] = new PuzzleBlock(puzzle.concreteTex, false, colour, Declared<SpriteFont>(puzzle, "fontForBombTimer"), Declared<Texture2D>(puzzle, "diceTex"), puzzle.concreteTex);
                     grid[i, j].bomb = c == 'L';
+                    grid[i, j].timeTillExplosion = 3;
                     grid[i, j].isConcrete = c == 'C';
+                    grid[i, j].numberBlock = char.IsDigit(c);
+                    grid[i, j].number = char.IsDigit(c) ? c - '0' : 0;
                 }
             }
+        }
+
+        // a field as PuzzleLink itself declares it, where a mode has one of the same name
+        public static T Declared<T>(PuzzleLink puzzle, string name)
+        {
+            return (T)typeof(PuzzleLink).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(puzzle);
+        }
+
+        // fires a connector under each column, left to right, from where the player stands at the start
+        public void FireAcross(int columns)
+        {
+            for (int i = 0; i < columns; i++)
+                Press(Keys.Z, Keys.Right);
+        }
+
+        public static bool AnyParticles(ParticleSystem particles)
+        {
+            return Array.Exists(Get<Particle[]>(particles, "particles"), p => p.Active);
         }
 
         // from the intro, through the Start screen and the loading, to the main menu

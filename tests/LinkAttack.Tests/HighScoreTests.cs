@@ -26,8 +26,7 @@ namespace LinkAttack.Tests
                 {
                     PuzzleLink puzzle = game.Play<PuzzleLink>("puzzleLink", 0);
                     TestGame.SetGrid(puzzle, puzzle.grid, blues);
-                    for (int i = 0; i < blues.Length; i++)
-                        game.Press(Keys.Z, Keys.Right);
+                    game.FireAcross(blues.TrimEnd('.').Length);
                     game.Seconds(2);
                     played.Add(puzzle.score);
                     game.Pause();

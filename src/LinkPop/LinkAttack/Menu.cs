@@ -410,6 +410,7 @@ namespace LinkPop
         internal void setPrevButton(Buttons buttons)
         {
             lastButtonPressed = buttons;
+            lastKeyPressed = buttons == Buttons.B ? Keys.X : Keys.Z; // the keyboard's B and A, held from the last screen
         }
 
         internal void removeContinue()
