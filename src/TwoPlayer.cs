@@ -62,7 +62,7 @@ namespace LinkPop
         float mButtonHeldElapsed;
 
         Keys lastKeyPressed;
-        Buttons lastButtonPressed;
+        Buttons lastButtonPressed = Buttons.BigButton; // none yet: MonoGame never counts Buttons.None as up or down
 
         internal override void updateKeyboard(GameTime elapsed)
         {
@@ -534,7 +534,7 @@ namespace LinkPop
                     {
                         if (!isLevelComplete&&!waitingToDrop)
                         {
-                           addnewLine(-1,grid2);
+                           addnewLine2();
                         }
                         lastKeyPressed = Keys.D;
                         lastButtonPressed = Buttons.X;

@@ -61,9 +61,9 @@ namespace LinkPop
                     rumble = Marshal.GetFunctionPointerForDelegate(rumble),
                 };
                 IntPtr controller = SDL_GameControllerOpen(SDL_JoystickAttachVirtualEx(ref desc));
-                // the triggers (SDL_CONTROLLER_AXIS_TRIGGERLEFT and TRIGGERRIGHT) rest released
-                for (int trigger = 4; trigger <= 5; trigger++)
-                    SDL_JoystickSetVirtualAxis(SDL_GameControllerGetJoystick(controller), SDL_GameControllerGetBindForAxis(controller, trigger).index, short.MinValue);
+                // the sticks rest centred and the triggers (SDL_CONTROLLER_AXIS_TRIGGERLEFT and TRIGGERRIGHT, 4 and 5) released
+                for (int axis = 0; axis <= 5; axis++)
+                    SDL_JoystickSetVirtualAxis(SDL_GameControllerGetJoystick(controller), SDL_GameControllerGetBindForAxis(controller, axis).index, axis < 4 ? (short)0 : short.MinValue);
             }
         }
 
