@@ -80,5 +80,23 @@ namespace LinkAttack.Tests
                 Assert.False(general.displayBackground);
             }
         }
+    
+        [Fact]
+        public void ADamagedScoresFileSendsThePlayerBackToTheStartScreenAndIsKept()
+        {
+            string folder = System.IO.Directory.CreateTempSubdirectory("linkattack").FullName;
+            string scores = Path.Combine(folder, "LinkAttack", "highScoresStage_Attack");
+            Directory.CreateDirectory(Path.GetDirectoryName(scores));
+            File.WriteAllText(scores, "<ArrayOfScore><Score><score>ten");
+            using (TestGame game = new TestGame(folder))
+            {
+                game.Seconds(5.5f);
+                game.Press(Keys.Enter);
+                game.Frames(5);
+                Assert.Equal(Game1.Mode.Start, game.CurrentMode);
+                Assert.True(game.Field<HighScores>("highScores").madLoadingError);
+                Assert.Equal("<ArrayOfScore><Score><score>ten", File.ReadAllText(scores));
+            }
+        }
     }
 }
