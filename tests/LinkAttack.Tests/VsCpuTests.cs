@@ -8,17 +8,22 @@ namespace LinkAttack.Tests
     [Collection("Game")]
     public class VsCpuTests
     {
+        static VsCPU StartVsCpu(TestGame game)
+        {
+            game.StartToMainMenu();
+            for (int i = 0; i < 6; i++)
+                game.Press(Keys.Down);
+            game.Press(Keys.Z);
+            Assert.Equal(Game1.Mode.Vs_CPU, game.CurrentMode);
+            return game.Field<VsCPU>("vsCpu");
+        }
+
         [Fact]
         public void TheComputerMovesAndFiresConnectorsOnItsOwnGrid()
         {
             using (TestGame game = new TestGame())
             {
-                game.StartToMainMenu();
-                for (int i = 0; i < 6; i++)
-                    game.Press(Keys.Down);
-                game.Press(Keys.Z);
-                Assert.Equal(Game1.Mode.Vs_CPU, game.CurrentMode);
-                VsCPU vsCpu = game.Field<VsCPU>("vsCpu");
+                VsCPU vsCpu = StartVsCpu(game);
 
                 bool moved = false, fired = false;
                 for (int second = 0; second < 30 && !(moved && fired); second++)
@@ -42,11 +47,7 @@ namespace LinkAttack.Tests
         {
             using (TestGame game = new TestGame())
             {
-                game.StartToMainMenu();
-                for (int i = 0; i < 6; i++)
-                    game.Press(Keys.Down);
-                game.Press(Keys.Z);
-                VsCPU vsCpu = game.Field<VsCPU>("vsCpu");
+                VsCPU vsCpu = StartVsCpu(game);
                 for (int second = 0; second < 300 && !vsCpu.isGameOver; second++)
                     game.Seconds(1);
                 Assert.True(vsCpu.isGameOver);
