@@ -78,8 +78,8 @@ namespace LinkPop
             if (extraPunishment > 0)
             {
                 int threes = extraPunishment / 3;
-                int twos = extraPunishment % 2;
-                int ones = extraPunishment % 3;
+                int twos = extraPunishment % 3 / 2;
+                int ones = extraPunishment % 3 % 2;
 
                 for (int i = 0; i < threes; i++)
                 {

@@ -37,7 +37,7 @@ namespace LinkPop
             try
             {
                 if (!Guide.IsVisible) {
-                    if (Gamer.SignedInGamers.Count == 0 || (Gamer.SignedInGamers[general.controllerInUse] == null && mightHaveCancelledDontAskUnlessThisIsFalse == false))
+                    if ((Gamer.SignedInGamers.Count == 0 || Gamer.SignedInGamers[general.controllerInUse] == null) && mightHaveCancelledDontAskUnlessThisIsFalse == false)
                     {
                         Guide.ShowSignIn(1, false);
                         doPreLoadFailed = true;

@@ -193,7 +193,7 @@ namespace LinkPop
                                 if (unlockedLevels == -1)
                                     selectedItem = 0;
                                 else
-                                    selectedItem = unlockedLevels - 1;
+                                    selectedItem = Math.Min(unlockedLevels, menuItems.Count) - 1;
                             }
                             else
                             {
@@ -218,7 +218,7 @@ namespace LinkPop
                     {
                         if (!Guide.IsTrialMode)
                         {
-                            if (selectedItem < unlockedLevels - 1)
+                            if (selectedItem < Math.Min(unlockedLevels, menuItems.Count) - 1)
                                 selectedItem++;
                             else
                                 selectedItem = 0;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using LinkPop;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -78,6 +79,14 @@ namespace LinkAttack.Tests
                 Assert.Equal(2, general.unlockedLevels);
                 Assert.False(general.audioEnabled);
                 Assert.False(general.displayBackground);
+
+                // a player who turns the sign-in down is not asked again at each try
+                SignedInGamer[] signedIn = TestGame.Get<SignedInGamer[]>(Gamer.SignedInGamers, "gamers");
+                System.Array.Clear(signedIn);
+                SettingManager settings = new SettingManager(game);
+                System.Array.Clear(signedIn); // turned down
+                settings.Update(0);
+                Assert.Equal(0, Gamer.SignedInGamers.Count);
             }
         }
     

@@ -36,6 +36,24 @@ namespace LinkAttack.Tests
             }
         }
 
+        // the sixth level's fourth stage unlocks a seventh level, past the level select's Level Six
+        [Fact]
+        public void LineAttacksLevelSelectWithSevenLevelsUnlockedStaysOnItsSix()
+        {
+            using (TestGame game = new TestGame())
+            {
+                game.StartToMainMenu();
+                Guide.SimulateTrialMode = false;
+                general.unlockedLineLevels = 7;
+                game.Press(Keys.Down, Keys.Z);
+                LevelSelect levelSelect = game.Field<LevelSelect>("levelSelect");
+                game.Press(Keys.Up);
+                Assert.Equal(5, TestGame.Get<int>(levelSelect, "selectedItem"));
+                game.Press(Keys.Down);
+                Assert.Equal(0, TestGame.Get<int>(levelSelect, "selectedItem"));
+            }
+        }
+
         [Fact]
         public void BombsCountDownWithEachLineAndExplodeCostingALifeUntilTheLastEndsTheGame()
         {

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using LinkPop;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -42,6 +43,15 @@ namespace LinkAttack.Tests
                 game.FireAcross(3);
                 game.Seconds(2);
                 Assert.NotEmpty(twoPlayer.punishments2);
+
+                // a combo of six sends five blocks' worth: a three and a two, either way
+                twoPlayer.punishments.Clear();
+                twoPlayer.punishments2.Clear();
+                typeof(PuzzleLink).GetField("multiplier", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(twoPlayer, 6);
+                twoPlayer.multiplierPlayerTwo = 6;
+                game.Frames(2);
+                Assert.Equal(new[] { 3, 2 }, twoPlayer.punishments2);
+                Assert.Equal(new[] { 3, 2 }, twoPlayer.punishments);
             }
         }
 

@@ -1,4 +1,6 @@
+using System.Collections;
 using System.Linq;
+using System.Reflection;
 using LinkPop;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -25,12 +27,24 @@ namespace LinkAttack.Tests
             {
                 VsCPU vsCpu = StartVsCpu(game);
 
+                // one controller is enough against the computer: the second is unplugged, as MonoGame keeps it
+                IDictionary pads = (IDictionary)typeof(GamePad).GetField("Gamepads", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                object padTwo = pads[1];
+                pads.Remove(1);
                 bool moved = false, fired = false;
-                for (int second = 0; second < 30 && !(moved && fired); second++)
+                try
                 {
-                    game.Seconds(1);
-                    moved |= TestGame.Get<int>(vsCpu, "playerPosition2") != 0;
-                    fired |= vsCpu.grid2.Cast<PuzzleBlock>().Any(b => b != null && b.isConnector) || vsCpu.scoreTotalPlayerTwo > 0;
+                    for (int second = 0; second < 30 && !(moved && fired); second++)
+                    {
+                        game.Seconds(1);
+                        moved |= TestGame.Get<int>(vsCpu, "playerPosition2") != 0;
+                        fired |= vsCpu.grid2.Cast<PuzzleBlock>().Any(b => b != null && b.isConnector) || vsCpu.scoreTotalPlayerTwo > 0;
+                    }
+                    Assert.False(vsCpu.pause.show);
+                }
+                finally
+                {
+                    pads[1] = padTwo;
                 }
                 Assert.True(moved && fired);
                 Assert.DoesNotContain(vsCpu.grid.Cast<PuzzleBlock>(), b => b != null && b.isConnector);

@@ -397,13 +397,13 @@ namespace LinkPop
                 }
 
                 //add 2 on left over
-                for (int i = 0; i < punishment % 2; i++)
+                for (int i = 0; i < punishment % 3 / 2; i++)
                 {
                     punishments.Add(2);
                 }
 
                 //add 1 on left over 1
-                for (int i = 0; i < punishment % 3; i++)
+                for (int i = 0; i < punishment % 3 % 2; i++)
                 {
                     punishments.Add(1);
                 }

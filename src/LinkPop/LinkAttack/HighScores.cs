@@ -60,7 +60,8 @@ namespace LinkPop
                 {
                     if (Gamer.SignedInGamers[general.controllerInUse] == null)
                     {
-                        Guide.ShowSignIn(1, false);
+                        if (!settings.mightHaveCancelledDontAskUnlessThisIsFalse)
+                            Guide.ShowSignIn(1, false);
                         doPreLoadFailed = true;
                     }
                     else if (general.generalDevice == null || general.generalDevice.IsConnected == false)
@@ -92,7 +93,15 @@ namespace LinkPop
                 general.generalDevice = Guide.EndShowStorageDeviceSelector(result);
                 if (general.generalDevice != null && general.generalDevice.IsConnected)
                 {
-                    loadScores();
+                    try
+                    {
+                        loadScores();
+                    }
+                    catch
+                    {
+                        doPreLoadFailed = true; // the selector may call back on another thread: nothing may escape it
+                        NoOfExceptions++;
+                    }
                 }
                 else
                 {

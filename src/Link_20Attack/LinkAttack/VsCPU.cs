@@ -119,7 +119,7 @@ namespace LinkPop {
 		//Only 2 players supported!
 		internal override void updateKeyboard2( GameTime elapsed ) {
 			KeyboardState kb = Keyboard.GetState();
-			GamePadState gamePad = GamePad.GetState( PlayerIndex.Two );
+			GamePadState gamePad = GamePad.GetState( general.player1 );
 
 
 			if ( gamePad.IsConnected == false ) {
