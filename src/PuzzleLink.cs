@@ -717,10 +717,7 @@ namespace LinkPop
                 {
                     if (grid[i, firstLine] != null)
                     {
-                        if (grid[i, firstLine] != null)
-                        {
-                            grid[i, firstLine].VanishBlock();
-                        }
+                        grid[i, firstLine].VanishBlock();
                     }
                 }
             }
@@ -951,16 +948,16 @@ namespace LinkPop
                             }
 
                         }
-                        Vector2 extraTrue = new Vector2();
+                        Vector2 shakeAmount = new Vector2();
                         if (avWave)
                         {
-                            extraTrue = new Vector2(generator.Next(4) - 2, generator.Next(4) - 2);
+                            shakeAmount = new Vector2(generator.Next(4) - 2, generator.Next(4) - 2);
                         }
                         if (avWaveT)
                         {
-                            extraTrue = new Vector2(generator.Next(10) - 5, generator.Next(10) - 5);
+                            shakeAmount = new Vector2(generator.Next(10) - 5, generator.Next(10) - 5);
                         }
-                        grid[i, j].Draw(sBatch, new Rectangle(xPos + 45 * i + (int)extraTrue.X, yPos + 45 * j + (int)extraTrue.Y, 0, 0), frame);
+                        grid[i, j].Draw(sBatch, new Rectangle(xPos + 45 * i + (int)shakeAmount.X, yPos + 45 * j + (int)shakeAmount.Y, 0, 0), frame);
                     }
                 }
             }
@@ -999,7 +996,7 @@ namespace LinkPop
             }
 
             // draw player on grid
-            sBatch.Draw(puzzleBlockPlayer, new Rectangle(xPos + -22 + 45 * playerPosition, yPos + -15 + 9 * 55, triangle.Width, triangle.Height), Color.Orange);
+            sBatch.Draw(puzzleBlockPlayer, new Rectangle(xPos - 22 + 45 * playerPosition, yPos - 15 + 9 * 55, triangle.Width, triangle.Height), Color.Orange);
 
             int titleOffset = 3;
             int textOffset = 3;
@@ -1221,7 +1218,7 @@ namespace LinkPop
             mButtonElapsed += (float)elapsed.ElapsedGameTime.TotalSeconds;
             if ((keyboardState.IsKeyUp(lastKeyPressed) && gpState.IsButtonUp(lastButtonPressed)) || mButtonHeldElapsed > 0.7f)
             {
-                lastKeyPressed = 0;
+                lastKeyPressed = Keys.None;
                 lastButtonPressed = Buttons.BigButton; // stop users from resting a finger on the keypad(trackers think they are mashing all the buttons)
             }
             if (keyboardState.IsKeyDown(lastKeyPressed) || gpState.IsButtonDown(lastButtonPressed))
@@ -1656,10 +1653,10 @@ namespace LinkPop
                     }
                 }
 
-                bool lineDisaperar = false;
+                bool diceChipsPaid = false;
                 foreach (List<PuzzleBlock> list in blocks)
                 {
-                    int totalSameAsPuzzle = 0;
+                    int totalBlocksLinked = 0;
                     foreach (PuzzleBlock block in list)
                     {
                         for (int i = 0; i < 9; i++)
@@ -1668,7 +1665,7 @@ namespace LinkPop
                             {
                                 if (thisGrid[i, j] != null && thisGrid[i, j] == block)
                                 {
-                                    totalSameAsPuzzle++;
+                                    totalBlocksLinked++;
                                     if (!thisGrid[i, j].isConcrete)
                                     {
                                         thisGrid[i, j].RemoveBlock();
@@ -1679,14 +1676,14 @@ namespace LinkPop
                                         smoke.AddParticles(new Vector2(xPos + 45 * i, yPos + 45 * j));
                                     }
                                     shake = true;
-                                    addToScore(totalSameAsPuzzle, thisGrid);
+                                    addToScore(totalBlocksLinked, thisGrid);
                                     if (block.numberBlock)
                                     {
                                         dice.Add(block.number);
                                     }
-                                    if (thisGrid[i, j].colour == Color.Ivory && !lineDisaperar)
+                                    if (thisGrid[i, j].colour == Color.Ivory && !diceChipsPaid)
                                     {
-                                        lineDisaperar = true;
+                                        diceChipsPaid = true;
                                         addPokerChips(getDiceChipsWorth(connectedNumbers));
                                     }
                                     if (block.colour != Color.White)
@@ -1919,8 +1916,7 @@ namespace LinkPop
 
             COMBO(startedAt, thisGrid, thisCol);
 
-            thisCol = null;
-            return thisCol;
+            return null;
         }
 
         private void dealPunishment()
@@ -2304,12 +2300,12 @@ namespace LinkPop
             addnewLine(1, grid);
         }
 
-        internal void addnewLine(int extraStuff)
+        internal void addnewLine(int specialBlocks)
         {
-            addnewLine(extraStuff, grid);
+            addnewLine(specialBlocks, grid);
         }
 
-        internal bool addnewLine(int extraStuff, PuzzleBlock[,] thisGrid)
+        internal bool addnewLine(int specialBlocks, PuzzleBlock[,] thisGrid)
         {
             blocksTimer = 0;
 
@@ -2344,30 +2340,30 @@ namespace LinkPop
             int numberOfColoursInARow = 0;
             Color previousColour = Color.Red;
 
-            int randomTwo = generator.Next(0, 4);
-            int randomThree = generator.Next(5, 9);
+            int leftSpecialColumn = generator.Next(0, 4);
+            int rightSpecialColumn = generator.Next(5, 9);
 
             for (int i = 0; i < 9; i++)
             {
                 Color newCol = colours[generator.Next(colours.Count)];
 
-                if (extraStuff == 1 && linesServed == clearBlocksAt)
+                if (specialBlocks == 1 && linesServed == clearBlocksAt)
                 {
                     if (i == 2 || i == 6)
                     {
                         newCol = Color.White;
                     }
                 }
-                if (extraStuff == 2 && linesServed % 6 == 5)
+                if (specialBlocks == 2 && linesServed % 6 == 5)
                 {
-                    if (i == randomTwo || i == randomThree)
+                    if (i == leftSpecialColumn || i == rightSpecialColumn)
                     {
                         newCol = Color.LightGray;
                     }
                 }
-                if (extraStuff == 3 && linesServed % 2 == 1)
+                if (specialBlocks == 3 && linesServed % 2 == 1)
                 {
-                    if (i == randomTwo || i == randomThree)
+                    if (i == leftSpecialColumn || i == rightSpecialColumn)
                     {
                         newCol = Color.Ivory;
                     }
@@ -2395,12 +2391,12 @@ namespace LinkPop
 
                 PuzzleBlock newBlock = new PuzzleBlock(getTexFromCol(newCol), false, newCol, fontForBombTimer, diceTex, concreteTex);
 
-                if (extraStuff == 2 && newCol == Color.LightGray)
+                if (specialBlocks == 2 && newCol == Color.LightGray)
                 {
                     newBlock.bomb = true;
                     newBlock.timeTillExplosion = 9 - stage;
                 }
-                if (extraStuff == 3 && newCol == Color.Ivory)
+                if (specialBlocks == 3 && newCol == Color.Ivory)
                 {
                     newBlock.numberBlock = true;
                     newBlock.number = generator.Next(1, 7);
@@ -2511,9 +2507,9 @@ namespace LinkPop
             }
         }
 
-        internal void setHighScore(int p)
+        internal void setHighScore(int highScore)
         {
-            currentHighScore = p;
+            currentHighScore = highScore;
         }
 
         #endregion
@@ -2527,9 +2523,9 @@ namespace LinkPop
         {
             get
             {
-                int forceofgive = punishToTheForceOf;
+                int punishment = punishToTheForceOf;
                 punishToTheForceOf = 0;
-                return forceofgive;
+                return punishment;
             }
         }
 

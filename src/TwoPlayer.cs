@@ -10,7 +10,7 @@ namespace LinkPop
     public class TwoPlayer : PuzzleLink
     {
         Texture2D guide;
-        Texture2D triangle;
+        Texture2D puzzleBlockPlayer;
         public List<int> punishments2 = new List<int>();
 
         int xPos2 = 780;
@@ -43,7 +43,7 @@ namespace LinkPop
             content.RootDirectory = "Content";
 
             guide = content.Load<Texture2D>("guide");
-            triangle = content.Load<Texture2D>("puzzleBlockPlayer");
+            puzzleBlockPlayer = content.Load<Texture2D>("puzzleBlockPlayer");
             playArea = content.Load<Texture2D>("playArea2Player");
 
             generator = new Random();
@@ -100,7 +100,7 @@ namespace LinkPop
             float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
             rumble.Update(ref elapsed);
 
-            bool linesDropped = false;
+            bool blocksCleared = false;
             waitingToDrop = false;
 
             for (int i = 0; i < 9; i++)
@@ -116,14 +116,14 @@ namespace LinkPop
                         }
                         if (grid2[i, j].state == PuzzleBlock.blockState.removed)
                         {
-                            linesDropped = true;
+                            blocksCleared = true;
                             grid2[i, j] = null;
                         }
                     }
                 }
             }
 
-            if (linesDropped)
+            if (blocksCleared)
             {
                 currentConnectorColour2 = DropDownBlocks(grid2, currentConnectorColour2);
                 noDrops++;
@@ -137,7 +137,7 @@ namespace LinkPop
                 noDrops = 0;
             }
 
-            if (linesDropped && !waitingToDrop && noDrops >= 4)
+            if (blocksCleared && !waitingToDrop && noDrops >= 4)
             {
                 dealPunishment2();
             }
@@ -172,8 +172,8 @@ namespace LinkPop
 
             sBatch.Draw(guide, new Rectangle((xPos2 - 6) + (45 * playerPosition2), yPos2, guide.Width,guide.Height), Color.White);
 
-            bool shakeUp = false;
-            bool shakeDown = false;
+            bool shake = false;
+            bool shakeTwo = false;
 
             for (int i = 0; i < 9; i++)
             {
@@ -182,31 +182,31 @@ namespace LinkPop
                 if (grid2[i, 8] != null&&grid2[i,8].isConnector==false)
                 {
                     top = true;
-                    shakeUp = true;
+                    shake = true;
                     if (grid2[i, 9] != null && grid2[i, 9].isConnector==false)
                     {
                         bottom = true;
-                        shakeDown = true;
+                        shakeTwo = true;
                     }
                 }
                 for (int j = 0; j < 11; j++)
                 {
                     if (grid2[i, j] != null)
                     {
-                        int sourceRect = 14;
+                        int frame = 14;
                         if (grid2[i, j].isConnector)
                         {
                             bool up = false;
                             bool down = false;
-                            bool right = false;
                             bool left = false;
+                            bool right = false;
 
                             if (i - 1 >= 0)
                             {
                                 if (grid2[i - 1, j] != null)
                                 {
                                     if (grid2[i - 1, j].colour == currentConnectorColour2 || grid2[i - 1, j].isConnector)
-                                        right = true;
+                                        left = true;
                                 }
                             }
                             if (i + 1 < 9)
@@ -214,7 +214,7 @@ namespace LinkPop
                                 if (grid2[i + 1, j] != null)
                                 {
                                     if (grid2[i + 1, j].colour == currentConnectorColour2 || grid2[i + 1, j].isConnector)
-                                        left = true;
+                                        right = true;
                                 }
                             }
                             if (j - 1 >= 0)
@@ -235,65 +235,65 @@ namespace LinkPop
                             }
 
 
-                            if (up && down != false && right != false && left != false)
+                            if (up && down && left && right)
                             {
-                                sourceRect = 9;
+                                frame = 9;
                             }
-                            else if (up && left != false && down != false)
+                            else if (up && right && down)
                             {
-                                sourceRect = 6;
+                                frame = 6;
                             }
-                            else if (down && right != false && up != false)
+                            else if (down && left && up)
                             {
-                                sourceRect = 7;
+                                frame = 7;
                             }
-                            else if (right && left != false && up != false)
+                            else if (left && right && up)
                             {
-                                sourceRect = 8;
+                                frame = 8;
                             }
-                            else if (right && left != false && down != false)
+                            else if (left && right && down)
                             {
-                                sourceRect = 15;
+                                frame = 15;
                             }
-                            else if (up && left != false)
+                            else if (up && right)
                             {
-                                sourceRect = 0;
+                                frame = 0;
                             }
-                            else if (left && down != false)
+                            else if (right && down)
                             {
-                                sourceRect = 1;
+                                frame = 1;
                             }
-                            else if (down && right != false)
+                            else if (down && left)
                             {
-                                sourceRect = 2;
+                                frame = 2;
                             }
-                            else if (right && up != false)
+                            else if (left && up)
                             {
-                                sourceRect = 3;
+                                frame = 3;
                             }
-                            else if (right && left != false)
+                            else if (left && right)
                             {
-                                sourceRect = 4;
+                                frame = 4;
                             }
-                            else if (up && down != false)
+                            else if (up && down)
                             {
-                                sourceRect = 5;
+                                frame = 5;
                             }
                             else if (up)
                             {
-                                sourceRect = 10;
-                            }
-                            else if (left)
-                            {
-                                sourceRect = 11;
-                            }
-                            else if (down)
-                            {
-                                sourceRect = 12;
+                                frame = 10;
                             }
                             else if (right)
                             {
-                                sourceRect = 13;
+                                frame = 11;
+                            }
+                            else if (down)
+                            {
+                                frame = 12;
+                            }
+                            else if (left)
+                            {
+                                frame = 13;
                             }
                         }
 
@@ -309,36 +309,36 @@ namespace LinkPop
                             shakeAmount = new Vector2(generator.Next(10) - 5, generator.Next(10) - 5);
                         }
 
-                        grid2[i, j].Draw(sBatch, new Rectangle((xPos2 + i * 45) + (int)shakeAmount.X, (yPos2 + j * 45) + (int)shakeAmount.Y, 0, 0), sourceRect);
+                        grid2[i, j].Draw(sBatch, new Rectangle((xPos2 + i * 45) + (int)shakeAmount.X, (yPos2 + j * 45) + (int)shakeAmount.Y, 0, 0), frame);
                     }
                 }
             }
 
-            if (shakeDown && !isLevelComplete && !isGameOver)
+            if (shakeTwo && !isLevelComplete && !isGameOver)
             {
                 if ((rumbleTimer == 0) || (rumbleTimer >= 0.35 && rumbleTimer <= 0.6))
                 {
                     rumble.ShakePad(0.3f, 1f, 1f);
                 }
             }
-            else if (shakeUp && !isLevelComplete && !isGameOver)
+            else if (shake && !isLevelComplete && !isGameOver)
             {
                 if ((rumbleTimer == 0) || (rumbleTimer >= 0.35 && rumbleTimer <= 0.6))
                 {
                     rumble.ShakePad(0.3f, 0.5f, 0.5f);
                 }
             }
-            else if(shakeDown==false&&shakeUp==false)
+            else if(shakeTwo==false&&shake==false)
             {
                 rumbleTimer = 0;
             }
 
-            if (shakeUp || shakeDown)
+            if (shake || shakeTwo)
             {
                 rumbleTimer += (float)gameTime.ElapsedGameTime.TotalSeconds;
             }
 
-            if (shakeDown && rumbleTimer >= 1.2)
+            if (shakeTwo && rumbleTimer >= 1.2)
             {
                 rumbleTimer = 0;
             }
@@ -347,7 +347,7 @@ namespace LinkPop
                 rumbleTimer = 0;
             }
 
-            sBatch.Draw(triangle, new Rectangle((xPos2 - 25) + (45 * playerPosition2), (yPos2 - 15) + 11 * 45, triangle.Width, triangle.Height), Color.Yellow);
+            sBatch.Draw(puzzleBlockPlayer, new Rectangle((xPos2 - 25) + (45 * playerPosition2), (yPos2 - 15) + 11 * 45, puzzleBlockPlayer.Width, puzzleBlockPlayer.Height), Color.Yellow);
         }
 
         internal override void NewGame()
