@@ -78,11 +78,11 @@ namespace LinkPop
         internal override void Draw(SpriteBatch sBatch, GameTime gameTime, float aspectRatio)
         {
             base.Draw(sBatch, gameTime, aspectRatio);
-            int j = 3, k = 3;
+            int shadowX = 3, shadowY = 3;
             
 
-            sBatch.DrawString(punkSmall, "Lives: " + lives, new Vector2(xPos + 430+j, yPos + 300+k), Color.Black);
-            sBatch.DrawString(punkSmall, "Bombs: " + (2 + stage * 2 - bombsDisarmed), new Vector2(xPos + 430 + j, yPos + 350 + k), Color.Black);
+            sBatch.DrawString(punkSmall, "Lives: " + lives, new Vector2(xPos + 430+shadowX, yPos + 300+shadowY), Color.Black);
+            sBatch.DrawString(punkSmall, "Bombs: " + (2 + stage * 2 - bombsDisarmed), new Vector2(xPos + 430 + shadowX, yPos + 350 + shadowY), Color.Black);
 
             sBatch.DrawString(punkSmall, "Lives: " + lives, new Vector2(xPos + 430, yPos + 300), Color.White);
             sBatch.DrawString(punkSmall, "Bombs: " + (2 + stage * 2 - bombsDisarmed), new Vector2(xPos + 430, yPos + 350), Color.White);

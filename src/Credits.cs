@@ -35,7 +35,7 @@ namespace LinkPop {
 		public Credits( Game game, Sound soundPlayer ) {
 
 
-			ContentManager content = new ContentManager( ( IServiceProvider )game.Services );
+			ContentManager content = new ContentManager( game.Services );
 
 			content.RootDirectory = "Content";
 

@@ -145,7 +145,7 @@ namespace LinkPop {
 				charPosition.Y -= 0.5f;
 				backgroundPosition.Y -= 0.2f;
 			} else if ( ( timer > 6 && timer < 7 ) || ( timer > 8 && timer < 9 ) || ( timer > 10 && timer < 11 ) || timer > 13 ) { //Shake..
-				charPosition = new Vector2( ( float )( charPosition.X + generator.NextDouble()*2 - shakeSize/2 ), ( float )( charPosition.Y + generator.NextDouble()*2 - shakeSize/2 ) );
+				charPosition = new Vector2( ( float )( charPosition.X + generator.NextDouble()*shakeSize - shakeSize/2 ), ( float )( charPosition.Y + generator.NextDouble()*shakeSize - shakeSize/2 ) );
 			}
 
 			if ( timer > 13 && timer < 24 ) {

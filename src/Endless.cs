@@ -45,9 +45,9 @@ namespace LinkPop
 
 
             stage = 1 + (linesServed % 120) / 20;
-            level = (1 + (linesServed) / 120);
+            level = 1 + linesServed / 120;
 
-            blockAddAt = (float)(10 - level + ((2) - (stage * 0.3)));
+            blockAddAt = (float)(10 - level + (2 - stage * 0.3));
             if(stageBefore!=stage||levelBefore!=level)
                 loadStageMedia();
         }

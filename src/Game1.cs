@@ -437,20 +437,20 @@ namespace LinkPop
             }
             else if (currentMode == Mode.Level_Select)
             {
-                int tutorialSelection = levelSelect.Update((float)gameTime.ElapsedGameTime.TotalSeconds);
+                int levelSelection = levelSelect.Update((float)gameTime.ElapsedGameTime.TotalSeconds);
 
-                if (tutorialSelection == -2)
+                if (levelSelection == -2)
                 {
                     mainMenu.setPrevButton(Buttons.B);
 
                     currentMode = Mode.Main_Menu;
                     changeMode();
                 }
-                else if (tutorialSelection != -1)
+                else if (levelSelection != -1)
                 {
-                    startWithLevel = tutorialSelection;
+                    startWithLevel = levelSelection;
 
-                    if (tutorialSelection > 0)
+                    if (levelSelection > 0)
                     {
                         currentMode = levelSelect.getStartMode();
                     }
@@ -779,7 +779,7 @@ namespace LinkPop
             {
                 if (Gamer.SignedInGamers.Count > 0 && Gamer.SignedInGamers[general.controllerInUse] != null)
                 {
-                    Gamer.SignedInGamers[general.controllerInUse].Presence.PresenceMode = GamerPresenceMode.ViewingHighScores;
+                    Gamer.SignedInGamers[general.controllerInUse].Presence.PresenceMode = GamerPresenceMode.AtMenu;
                 }
                 if (thaScore != null)
                 {

@@ -291,7 +291,7 @@ namespace LinkPop
                 drawShadowed(spriteBatch, scores[i].tag, new Vector2(850, y), 0.5f);
             }
 
-            spriteBatch.Draw(oldpaper, new Vector2(0, 0), new Color(Color.White, (byte)60));
+            spriteBatch.Draw(oldpaper, new Vector2(0, 0), new Color(Color.White, 60));
         }
 
         private void drawShadowed(SpriteBatch spriteBatch, string text, Vector2 pos, float scale)

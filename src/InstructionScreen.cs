@@ -120,7 +120,7 @@ namespace LinkPop {
                 buttonCoolOff += elapsed;
             }
 
-            int nextMode = updateKeyboard(elapsed);
+            int selection = updateKeyboard(elapsed);
 
 
             this.menuMusic.Update(elapsed);
@@ -129,9 +129,9 @@ namespace LinkPop {
                 this.menuMusic.newCue(0, cueName);
             }
 
-            if (nextMode == -2) {
+            if (selection == -2) {
                 return cameFrom;
-            } else if (nextMode != -1) {
+            } else if (selection != -1) {
                 currentScreen = 0;
                 if (startMode != Game1.Mode.Main_Menu && !this.isFromMenu) {
                     menuMusic.stopCue(0);
@@ -149,13 +149,13 @@ namespace LinkPop {
 
             spriteBatch.Draw(fadedBG, new Rectangle(0, 0, fadedBG.Width, fadedBG.Height), Color.White);
             for (int i = 0; i < currentScreen + 1; i++) {
-                Color whichSide = Color.Gray;
+                Color tint = Color.Gray;
                 if (i == currentScreen) {
-                    whichSide = Color.White;
+                    tint = Color.White;
                 }
 
                 spriteBatch.Draw(instructionScreens[i],
-                new Rectangle(fadedBG.Width / 2 - 40, fadedBG.Height / 2, fadedBG.Width, fadedBG.Height), null, whichSide, this.rotations[i],
+                new Rectangle(fadedBG.Width / 2 - 40, fadedBG.Height / 2, fadedBG.Width, fadedBG.Height), null, tint, this.rotations[i],
                 new Vector2(fadedBG.Width / 2, (fadedBG.Height / 2)), SpriteEffects.None, 0);
 
             }

@@ -64,18 +64,18 @@ namespace LinkPop
                 if (buttonCoolOff <= 10) {
                     buttonCoolOff += elapsed;
                 }
-                int nextMode = updateKeyboard(elapsed);
+                int selection = updateKeyboard(elapsed);
 
                 menuMusic.Update(elapsed);
                 if (menuMusic.getCue(0) != null && !menuMusic.getCue(0).IsPlaying) {
                     String cueName = menuMusic.getCue(0).Name;
                     menuMusic.newCue(0, cueName);
                 } 
-                if (nextMode == 5) {
+                if (selection == 5) {
                     selectedItem = 0;
-                    nextMode = -2;
+                    selection = -2;
                 }
-                return nextMode;
+                return selection;
             }
 
             internal void Draw(SpriteBatch spriteBatch)
@@ -95,18 +95,18 @@ namespace LinkPop
                 spriteBatch.DrawString(Font1, SillyLongArrayOfProperLines, FontPos2, Color.Black, 0, FontOrigin, 1.0f, SpriteEffects.None, 0.5f);
                 spriteBatch.DrawString(Font1, SillyLongArrayOfProperLines, FontPos, Color.White, 0, FontOrigin, 1.0f, SpriteEffects.None, 0.5f);
 
-                Vector2 centerOrigin = new Vector2(0, pointer.Height / 4);
+                Vector2 pointerOrigin = new Vector2(0, pointer.Height / 4);
                 Rectangle r2 = new Rectangle((int)(FontPos.X + Font1.MeasureString(menuItems[selectedItem].ToString()).X) - 50, (int)((FontPos.Y - (Font1.MeasureString(SillyLongArrayOfProperLines).Y / 2)) + (selectedItem * Font1.LineSpacing)) - 10, pointer.Width, pointer.Height);
                 spriteBatch.Draw(pointer, r2,
                          null,
                          pointerCol,
-                         ((float)Math.PI / 2.0f),
-                         centerOrigin,
+                         MathHelper.PiOver2,
+                         pointerOrigin,
                          SpriteEffects.None,
                          1);
 
                 #endregion
-                spriteBatch.Draw(oldpaper, new Vector2(0, 0), new Color(Color.White, (byte)60));
+                spriteBatch.Draw(oldpaper, new Vector2(0, 0), new Color(Color.White, 60));
 
             }
 

@@ -99,8 +99,8 @@ namespace LinkPop
             if (menuMusic.getCue(0) != null)
                 if (!menuMusic.getCue(0).IsPlaying)
                 {
-                    string timePlayed = menuMusic.getCue(0).Name;
-                    menuMusic.newCue(0, timePlayed);
+                    string cueName = menuMusic.getCue(0).Name;
+                    menuMusic.newCue(0, cueName);
                 }
 
             if (rtn >= 1)
@@ -142,15 +142,15 @@ namespace LinkPop
 
                 Vector2 shadowPosition = new Vector2(FontPos.X + 3, FontPos.Y + 3 + i * Font1.LineSpacing);
 
-                spriteBatch.DrawString(Font1, ((string)menuItems[i]).Replace('_', ' '), shadowPosition, shadowCol, 0, center, 1.0f, SpriteEffects.None, 0.5f);
-                spriteBatch.DrawString(Font1, ((string)menuItems[i]).Replace('_', ' '), new Vector2(FontPos.X, FontPos.Y + i * Font1.LineSpacing), iCol, 0, center, 1.0f, SpriteEffects.None, 0.5f);
+                spriteBatch.DrawString(Font1, menuItems[i].Replace('_', ' '), shadowPosition, shadowCol, 0, center, 1.0f, SpriteEffects.None, 0.5f);
+                spriteBatch.DrawString(Font1, menuItems[i].Replace('_', ' '), new Vector2(FontPos.X, FontPos.Y + i * Font1.LineSpacing), iCol, 0, center, 1.0f, SpriteEffects.None, 0.5f);
             }
 
             Vector2 pointerOrigin = new Vector2(0, pointer.Height / 4);
             Rectangle pointerPos = new Rectangle((int)(FontPos.X + Font1.MeasureString(menuItems[selectedItem]).X) + 180, (int)(FontPos.Y - Font1.MeasureString(testString).Y / 2 + selectedItem * Font1.LineSpacing) - 10, pointer.Width, pointer.Height);
             spriteBatch.Draw(pointer, pointerPos, null, pointerCol, MathHelper.PiOver2, pointerOrigin, SpriteEffects.None, 1);
 
-            spriteBatch.Draw(oldpaper, new Vector2(0, 0), new Color(Color.White, (byte)60));
+            spriteBatch.Draw(oldpaper, new Vector2(0, 0), new Color(Color.White, 60));
         }
 
         private int updateKeyboard(float elapsed)
@@ -259,7 +259,6 @@ namespace LinkPop
                     if (lastKeyPressed != Keys.X && lastButtonPressed != Buttons.B)
                     {
                         lastKeyPressed = Keys.X;
-                        lastButtonPressed = Buttons.B;
                         lastButtonPressed = Buttons.A;
                         selectedItem = 0;
                         return -2;

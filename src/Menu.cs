@@ -132,9 +132,9 @@ namespace LinkPop
                 menuMusic.newCue(0,"LinkPopMenu");
             else if(!menuMusic.getCue(0).IsPlaying)
             {
-                String ambName = menuMusic.getCue(0).Name;
+                String cueName = menuMusic.getCue(0).Name;
 
-                menuMusic.newCue(0, ambName);
+                menuMusic.newCue(0, cueName);
             }
 
             return ret;
@@ -151,32 +151,32 @@ namespace LinkPop
 
             if (drawLoading)
             {
-                String one = "LOADING";
+                String text = "LOADING";
 
-                Vector2 originOne = Font1.MeasureString(one) / 2;
+                Vector2 textOrigin = Font1.MeasureString(text) / 2;
 
                 Vector2 offPos = new Vector2(FontPos.X + 3, FontPos.Y + 3);
 
-                spriteBatch.DrawString(Font1, one, offPos,
-                    Color.Black, 0, originOne, 1f, SpriteEffects.None, 0.5f);
+                spriteBatch.DrawString(Font1, text, offPos,
+                    Color.Black, 0, textOrigin, 1f, SpriteEffects.None, 0.5f);
 
-                spriteBatch.DrawString(Font1, one, FontPos,
-                    Color.White, 0, originOne, 1f, SpriteEffects.None, 0.5f);
+                spriteBatch.DrawString(Font1, text, FontPos,
+                    Color.White, 0, textOrigin, 1f, SpriteEffects.None, 0.5f);
 
 
 
-                one = "please do not\r\nremove the storage device";
+                text = "please do not\r\nremove the storage device";
 
-                originOne = Font1.MeasureString(one) / 2;
+                textOrigin = Font1.MeasureString(text) / 2;
 
                 Vector2 pos = new Vector2(FontPos.X + 100, FontPos.Y + 110);
                 offPos = new Vector2(pos.X + 3, pos.Y + 3);
 
-                spriteBatch.DrawString(Font1, one, offPos,
-                    Color.Black, 0, originOne, 0.6f, SpriteEffects.None, 0.5f);
+                spriteBatch.DrawString(Font1, text, offPos,
+                    Color.Black, 0, textOrigin, 0.6f, SpriteEffects.None, 0.5f);
 
-                spriteBatch.DrawString(Font1, one, pos,
-                    Color.White, 0, originOne, 0.6f, SpriteEffects.None, 0.5f);
+                spriteBatch.DrawString(Font1, text, pos,
+                    Color.White, 0, textOrigin, 0.6f, SpriteEffects.None, 0.5f);
             }
             else
             {
@@ -254,7 +254,7 @@ namespace LinkPop
                         null, pointerCol, MathHelper.PiOver2, pointerOrigin, SpriteEffects.None, 1f);
                 }
             }
-            spriteBatch.Draw(oldpaper, new Vector2(0, 0), new Color(Color.White,(byte)60));
+            spriteBatch.Draw(oldpaper, new Vector2(0, 0), new Color(Color.White,60));
         }
 
         private Game1.Mode updateKeyboard(float elapsed)
@@ -272,7 +272,7 @@ namespace LinkPop
 
             if (kState.IsKeyUp(lastKeyPressed) && pState.IsButtonUp(lastButtonPressed) || mButtonHeldElapsed > 1.7f)
             {
-                lastKeyPressed = 0;
+                lastKeyPressed = Keys.None;
                 lastButtonPressed = Buttons.BigButton;
             }
 
@@ -326,7 +326,7 @@ namespace LinkPop
                     }
                 }
 
-                if (kState.IsKeyDown(Keys.Left) || pState.IsButtonDown(Buttons.DPadLeft) || pState.ThumbSticks.Left.X <= -yDeadZone)
+                if (kState.IsKeyDown(Keys.Left) || pState.IsButtonDown(Buttons.DPadLeft) || pState.ThumbSticks.Left.X <= -xDeadZone)
                 {
                     if ((lastKeyPressed != Keys.Left) && lastButtonPressed != Buttons.DPadLeft && lastButtonPressed != Buttons.LeftStick)
                     {
@@ -336,7 +336,7 @@ namespace LinkPop
                         selectedItem = 0;
 
                         lastKeyPressed = Keys.Left;
-                        if (pState.ThumbSticks.Left.X <= -yDeadZone)
+                        if (pState.ThumbSticks.Left.X <= -xDeadZone)
                             lastButtonPressed = Buttons.LeftThumbstickLeft;
                         else
                             lastButtonPressed = Buttons.DPadLeft;
@@ -344,7 +344,7 @@ namespace LinkPop
                     } 
                 }
 
-                if (kState.IsKeyDown(Keys.Right) || pState.IsButtonDown(Buttons.DPadRight) || pState.ThumbSticks.Left.X >= yDeadZone)
+                if (kState.IsKeyDown(Keys.Right) || pState.IsButtonDown(Buttons.DPadRight) || pState.ThumbSticks.Left.X >= xDeadZone)
                 {
                     if ((lastKeyPressed != Keys.Right) && lastButtonPressed != Buttons.DPadRight && lastButtonPressed != Buttons.LeftStick)
                     {
@@ -354,7 +354,7 @@ namespace LinkPop
                         lastKeyPressed = Keys.Right;
                         selectedItem = 0;
 
-                        if (pState.ThumbSticks.Left.X >= yDeadZone)
+                        if (pState.ThumbSticks.Left.X >= xDeadZone)
                             lastButtonPressed = Buttons.LeftThumbstickRight;
                         else
                             lastButtonPressed = Buttons.DPadRight;
@@ -418,9 +418,9 @@ namespace LinkPop
             menuItems.Remove(Game1.Mode.Continue);
         }
 
-        internal void setSelectedItem(int p)
+        internal void setSelectedItem(int item)
         {
-            selectedItem = p;
+            selectedItem = item;
         }
     }
 

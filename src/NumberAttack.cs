@@ -94,13 +94,13 @@ namespace LinkPop
         {
             base.Draw(sBatch, gameTime, aspectRatio);
 
-            int levelNeded = (level - 1) * 50 + stage * 50;
+            int levelNeeded = (level - 1) * 50 + stage * 50;
             int ex = 3;
             int ey = 3;
             sBatch.DrawString(punkSmall, "Chips: " + diceChips, new Vector2(PuzzleLink.xPos + 430 + ex, PuzzleLink.yPos + 300 + ey), Color.Black);
-            sBatch.DrawString(punkSmall, "needed: " + levelNeded, new Vector2(PuzzleLink.xPos + 430 + ex, PuzzleLink.yPos + 350 + ey), Color.Black);
+            sBatch.DrawString(punkSmall, "needed: " + levelNeeded, new Vector2(PuzzleLink.xPos + 430 + ex, PuzzleLink.yPos + 350 + ey), Color.Black);
             sBatch.DrawString(punkSmall, "Chips: " + diceChips, new Vector2(PuzzleLink.xPos + 430, PuzzleLink.yPos + 300), Color.White);
-            sBatch.DrawString(punkSmall, "needed: " + levelNeded, new Vector2(PuzzleLink.xPos + 430, PuzzleLink.yPos + 350), Color.White);
+            sBatch.DrawString(punkSmall, "needed: " + levelNeeded, new Vector2(PuzzleLink.xPos + 430, PuzzleLink.yPos + 350), Color.White);
         }
 
         internal override void Draw2(SpriteBatch sBatch, GameTime gameTime, float aspectRatio)

@@ -38,7 +38,7 @@ namespace LinkPop
             RotationSpeed = rotationSpeed;
 
             TimeSinceStart = 0.0f;
-            Rotation = Game1.RandomBetween(0.0f, (float)Math.PI * 2.0f);
+            Rotation = Game1.RandomBetween(0.0f, MathHelper.TwoPi);
         }
 
         public void Update(float dt)

@@ -315,11 +315,11 @@ namespace LinkPop
 
         public void addToMenu(action actionToAdd)
         {
-            for (int amount = 0; amount < menuAction.Length; amount++)
+            for (int i = 0; i < menuAction.Length; i++)
             {
-                if (menuAction[amount] == action.None)
+                if (menuAction[i] == action.None)
                 {
-                    menuAction[amount] = actionToAdd;
+                    menuAction[i] = actionToAdd;
                     break;
                 }
             }           

@@ -100,7 +100,7 @@ namespace LinkPop
                     rotation = 1.57f;
                 }
                 sBatch.Draw(controller, new Rectangle(xOffset - controller.Width / 2, 250 + counter * 120 - controller.Width / 2, controller.Width, controller.Height), theColor);
-                sBatch.Draw(selectionRing, new Rectangle(xOffset, 250 + counter * 120 - 20, selectionRing.Width, selectionRing.Height), null, theColor, rotation, new Vector2((float)(selectionRing.Width / 2), (float)(selectionRing.Height / 2)), SpriteEffects.None, 1);
+                sBatch.Draw(selectionRing, new Rectangle(xOffset, 250 + counter * 120 - 20, selectionRing.Width, selectionRing.Height), null, theColor, rotation, new Vector2(selectionRing.Width / 2, selectionRing.Height / 2), SpriteEffects.None, 1);
                 counter++;
             }
 
@@ -130,7 +130,7 @@ namespace LinkPop
             indexes.Add(PlayerIndex.Three);
             indexes.Add(PlayerIndex.Four);
 
-            mButtonElapsed += (float)elapsed;
+            mButtonElapsed += elapsed;
             for (int i = 0; i < allPads.Count; i++)
             {
                 if ((keyboardState.IsKeyUp(lastKeyPressed) && allPads[i].IsButtonUp(lastButtonPressed)) || mButtonHeldElapsed > .7f)
@@ -141,7 +141,7 @@ namespace LinkPop
 
                 if ((keyboardState.IsKeyDown(lastKeyPressed) || allPads[i].IsButtonDown(lastButtonPressed)))
                 {
-                    mButtonHeldElapsed += (float)elapsed;
+                    mButtonHeldElapsed += elapsed;
                 }
                 else
                 {
@@ -209,29 +209,29 @@ namespace LinkPop
                         return Game1.Mode.Main_Menu;
                     }
                 }
-                int indexForValues = 4;
+                int playerOnePadIndex = 4;
                 if (playerOne != null)
                 {
                     if (playerOne.Value == PlayerIndex.One)
                     {
-                        indexForValues = 0;
+                        playerOnePadIndex = 0;
                     }
                     if (playerOne.Value == PlayerIndex.Two)
                     {
-                        indexForValues = 1;
+                        playerOnePadIndex = 1;
                     }
                     if (playerOne.Value == PlayerIndex.Three)
                     {
-                        indexForValues = 2;
+                        playerOnePadIndex = 2;
                     }
                     if (playerOne.Value == PlayerIndex.Four)
                     {
-                        indexForValues = 3;
+                        playerOnePadIndex = 3;
                     }
                 }
                 if (playerOne != null && playerTwo != null)
                 {
-                    if (allPads[indexForValues].IsButtonDown(Buttons.A))
+                    if (allPads[playerOnePadIndex].IsButtonDown(Buttons.A))
                     {
                         general.player1 = playerOne.Value;
                         general.player2 = playerTwo.Value;

@@ -22,11 +22,11 @@ namespace LinkPop
             nuCue = new Cue[noOfCues];
         }
 
-        public int newCue(string cueId, float safe)
+        public int newCue(string cueName, float safe)
         {
             if (activeCues < nuCue.Length)
             {
-                nuCue[activeCues] = soundBank.GetCue(cueId);
+                nuCue[activeCues] = soundBank.GetCue(cueName);
                 nuCue[activeCues].Play();
                 try
                 {
@@ -53,8 +53,8 @@ namespace LinkPop
             }
             catch (InvalidOperationException)
             {
-                string reload = nuCue[cueNum].Name;
-                newCue(cueNum, reload);
+                string cueName = nuCue[cueNum].Name;
+                newCue(cueNum, cueName);
             }
         }
 
@@ -100,16 +100,16 @@ namespace LinkPop
         }
 
 
-        public void unMuteCue(int rtn)
+        public void unMuteCue(int cueNum)
         {
-            if (nuCue[rtn] != null)
-                nuCue[rtn].SetVariable("volume", 100);
+            if (nuCue[cueNum] != null)
+                nuCue[cueNum].SetVariable("volume", 100);
         }
 
-        public void muteCue(int rtn)
+        public void muteCue(int cueNum)
         {
-            if (nuCue[rtn] != null)
-                nuCue[rtn].SetVariable("volume", 0);
+            if (nuCue[cueNum] != null)
+                nuCue[cueNum].SetVariable("volume", 0);
         }
 
         internal void sync()
@@ -118,9 +118,9 @@ namespace LinkPop
             {
                 if (nuCue[i] != null)
                 {
-                    string stopCount = nuCue[i].Name;
+                    string cueName = nuCue[i].Name;
                     nuCue[i].Dispose();
-                    nuCue[i] = soundBank.GetCue(stopCount);
+                    nuCue[i] = soundBank.GetCue(cueName);
                     nuCue[i].Play();
                 }
             }

@@ -134,7 +134,7 @@ namespace LinkPop
             spriteBatch.DrawString(Font1, message, FontPos,
                 new Color(Color.White, alpha), 0, origin, 1f, SpriteEffects.None, 0.5f);
 
-            spriteBatch.Draw(oldpaper, new Vector2(0, 0), new Color(Color.White, (byte)60));
+            spriteBatch.Draw(oldpaper, new Vector2(0, 0), new Color(Color.White, 60));
         }
     }
 }

@@ -12,7 +12,6 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
         None,
         AtMenu,
-        ViewingHighScores,
         WatchingCredits,
     }
 
