@@ -623,7 +623,7 @@ namespace LinkPop
                     score = new Score(endless.score, endless.time,"");
                     saveMode = Mode.Endless;
                     currentMode = newMode;
-                    puzzleLink = null;
+                    endless = null;
 
                     mainMenu.resetCooloff();
                     mainMenu.setPrevButton(Buttons.A);
@@ -660,7 +660,7 @@ namespace LinkPop
                     score = new Score(lineAttack.score, lineAttack.time,"");
                     saveMode = Mode.Line_Attack;
                     currentMode = newMode;
-                    puzzleLink = null;
+                    lineAttack = null;
 
                     mainMenu.resetCooloff();
                     mainMenu.setPrevButton(Buttons.A);
@@ -690,7 +690,7 @@ namespace LinkPop
                     score = new Score(bombAttack.score, bombAttack.time,"");
                     saveMode = Mode.bomb_Attack;
                     currentMode = newMode;
-                    puzzleLink = null;
+                    bombAttack = null;
 
                     mainMenu.resetCooloff();
                     mainMenu.setPrevButton(Buttons.A);
@@ -720,7 +720,7 @@ namespace LinkPop
                     score = new Score(numberAttack.score, numberAttack.time,"");
                     saveMode = Mode.Dice_Attack;
                     currentMode = newMode;
-                    puzzleLink = null;
+                    numberAttack = null;
 
                     mainMenu.resetCooloff();
                     mainMenu.setPrevButton(Buttons.A);

@@ -130,6 +130,7 @@ namespace LinkPop {
             }
 
             if (selection == -2) {
+                currentScreen = 0;
                 return cameFrom;
             } else if (selection != -1) {
                 currentScreen = 0;

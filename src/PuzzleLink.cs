@@ -564,35 +564,35 @@ namespace LinkPop
                 {
                     avatarIdle = true;
                     int randomGen = generator.Next();
-                    if (randomGen % 7 == 0)
+                    if (randomGen % 8 == 0)
                     {
                         blendedAnimation.Play(new AvatarAnimation(AvatarAnimationPreset.Stand0));
                     }
-                    if (randomGen % 7 == 1)
+                    if (randomGen % 8 == 1)
                     {
                         blendedAnimation.Play(new AvatarAnimation(AvatarAnimationPreset.Stand1));
                     }
-                    if (randomGen % 7 == 2)
+                    if (randomGen % 8 == 2)
                     {
                         blendedAnimation.Play(new AvatarAnimation(AvatarAnimationPreset.Stand2));
                     }
-                    if (randomGen % 7 == 3)
+                    if (randomGen % 8 == 3)
                     {
                         blendedAnimation.Play(new AvatarAnimation(AvatarAnimationPreset.Stand3));
                     }
-                    if (randomGen % 7 == 4)
+                    if (randomGen % 8 == 4)
                     {
                         blendedAnimation.Play(new AvatarAnimation(AvatarAnimationPreset.Stand4));
                     }
-                    if (randomGen % 7 == 5)
+                    if (randomGen % 8 == 5)
                     {
                         blendedAnimation.Play(new AvatarAnimation(AvatarAnimationPreset.Stand5));
                     }
-                    if (randomGen % 7 == 6)
+                    if (randomGen % 8 == 6)
                     {
                         blendedAnimation.Play(new AvatarAnimation(AvatarAnimationPreset.Stand6));
                     }
-                    if (randomGen % 7 == 7)
+                    if (randomGen % 8 == 7)
                     {
                         blendedAnimation.Play(new AvatarAnimation(AvatarAnimationPreset.Stand7));
                     }
@@ -1115,7 +1115,7 @@ namespace LinkPop
                     stampImage = levelComplete;
                 }
 
-                sBatch.Draw(stampImage, new Rectangle(640 - (stampImage.Width + stampSize) / 2, 360 - (stampImage.Width + stampSize) / 2, stampImage.Width + stampSize, stampImage.Height + stampSize), Color.White);
+                sBatch.Draw(stampImage, new Rectangle(640 - (stampImage.Width + stampSize) / 2, 360 - (stampImage.Height + stampSize) / 2, stampImage.Width + stampSize, stampImage.Height + stampSize), Color.White);
             }
             else if (pause.show)
             {
@@ -1783,7 +1783,7 @@ namespace LinkPop
                 {
                     blendedAnimation.Play(new AvatarAnimation(AvatarAnimationPreset.Clap));
                 }
-                if(numberOfChipsToAdd >= 5)
+                else if(numberOfChipsToAdd >= 5)
                 {
                     blendedAnimation.Play(new AvatarAnimation(AvatarAnimationPreset.MaleLaugh));
                 }
@@ -1831,7 +1831,7 @@ namespace LinkPop
                 {
                     if (!waitingToDrop)
                     {
-                        if (x - 1 > 0)
+                        if (x - 1 >= 0)
                         {
                             if (thisGrid[x, y] != null)
                             {
